@@ -446,7 +446,7 @@ namespace Elbelor.Libs
 			}
 			else 
 			{
-				strPth = Application.StartupPath + @"\errlog.xml";
+				strPth = Application.StartupPath + Path.DirectorySeparatorChar + "errlog.xml";
 			}
 
 
