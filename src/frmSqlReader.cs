@@ -623,9 +623,9 @@ namespace Elbelor.Libs
 			// 保存
 			if (e.Button == toolBar_save)
 			{
-				Cursor.Current = Cursors.Default;
-				SavingFile();
 				Cursor.Current = Cursors.WaitCursor;
+				SavingFile();
+				Cursor.Current = Cursors.Default;
 			}
 
 			//---------------------------------------------------------------------------

@@ -17,18 +17,23 @@ public class FormTests
 		string seen = null;
 		Timer t = new Timer();
 		t.Interval = 100;
+		// 開いた窓を閉じる 最初の窓がメッセージボックスなら "unexpected"
 		t.Tick += delegate
 		{
-			frmSqlReader f = Application.OpenForms.OfType<frmSqlReader>().FirstOrDefault();
-			if (f == null || !f.Visible) return;
-			t.Stop();
-			ToolBar bar = Ui.Get<ToolBar>(f, "toolBar1");
-			seen = bar.Buttons.Count + " " + bar.ImageList.Images.Count + " "
-				+ Ui.Get<TreeView>(f, "treeView1").Nodes[0].Text + " "
-				+ Ui.Get<TabPage>(f, "tab_ERR").Text + " "
-				+ (Ui.Get<RichTextBox>(f, "txtConsole").Parent != null) + " "
-				+ (Ui.Get<DataGrid>(f, "dataGrid").Parent != null);
-			f.Close();
+			Form w = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Visible);
+			if (w == null) return;
+			frmSqlReader f = w as frmSqlReader;
+			if (seen == null && f == null) seen = "unexpected " + w.Text;
+			if (seen == null)
+			{
+				ToolBar bar = Ui.Get<ToolBar>(f, "toolBar1");
+				seen = bar.Buttons.Count + " " + bar.ImageList.Images.Count + " "
+					+ Ui.Get<TreeView>(f, "treeView1").Nodes[0].Text + " "
+					+ Ui.Get<TabPage>(f, "tab_ERR").Text + " "
+					+ (Ui.Get<RichTextBox>(f, "txtConsole").Parent != null) + " "
+					+ (Ui.Get<DataGrid>(f, "dataGrid").Parent != null);
+			}
+			w.Close();
 		};
 		t.Start();
 		Program.Main(new string[] { db });
