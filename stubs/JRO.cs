@@ -3,6 +3,7 @@
 // Mono.Data.Sqlite の VACUUM INTO で別ファイルへ最適化コピーする。
 using System;
 using System.Data.Common;
+using System.Data.OleDb;
 using System.IO;
 using Mono.Data.Sqlite;
 
@@ -20,23 +21,27 @@ namespace JRO
 		/// </summary>
 		public void CompactDatabase(string SourceConnection, string Destconnection)
 		{
-			string strSrc = DataSource(SourceConnection);
 			string strDst = DataSource(Destconnection);
-			if (!File.Exists(strSrc))
-			{
-				throw new FileNotFoundException("最適化元のデータベースがありません。", strSrc);
-			}
 			if (File.Exists(strDst))
 			{
 				throw new IOException("最適化先のファイルが既に存在します。: " + strDst);
 			}
 
-			using (SqliteConnection con = new SqliteConnection("Data Source=" + strSrc + ";FailIfMissing=True"))
-			using (SqliteCommand cmd = new SqliteCommand("VACUUM INTO @dst", con))
+			// 元の接続は OLE DB スタブと同じ 元ファイルが無ければ Open で失敗する
+			OleDbConnection con = new OleDbConnection();
+			con.ConnectionString = SourceConnection;
+			using (SqliteCommand cmd = new SqliteCommand("VACUUM INTO @dst", con.Con))
 			{
 				cmd.Parameters.AddWithValue("@dst", strDst);
 				con.Open();
-				cmd.ExecuteNonQuery();
+				try
+				{
+					cmd.ExecuteNonQuery();
+				}
+				finally
+				{
+					con.Close();
+				}
 			}
 		}
 
