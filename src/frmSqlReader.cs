@@ -543,10 +543,16 @@ namespace Elbelor.Libs
 								MessageBox.Show(ex.Message, "Error"
 									, MessageBoxButtons.OK, MessageBoxIcon.Error);
 								L.WriteErrLog(this.Name, ex.Message, ex.GetType());
+								result = DialogResult.Cancel;
 							}
 						}
+						else
+						{
+							result = DialogResult.Cancel;
+						}
 					}
-					// Yes and No both clear the script and the grid; only Cancel keeps them.
+					// Yes after a save, and No, clear the script and the grid; Cancel, or a save
+					// that was cancelled or failed, keeps them.
 					if (result != DialogResult.Cancel)
 					{
 						txtConsole.Text = string.Empty;
@@ -1023,7 +1029,8 @@ namespace Elbelor.Libs
 			}
 			catch(Exception ex)
 			{
-				// Save failures are only logged; the user sees no message.
+				MessageBox.Show(ex.Message, "Error"
+					, MessageBoxButtons.OK, MessageBoxIcon.Error);
 				L.WriteErrLog(this.Name, ex.Message, ex.GetType());
 			}
 		}

@@ -516,10 +516,11 @@ namespace Elbelor.Libs
 			try 
 			{
 				// The value returned is the number of affected rows, so a statement that matches
-				// nothing returns 0, not -1.
+				// nothing returns 0, not -1. A statement with no row count, such as DDL, gives -1
+				// from ExecuteNonQuery, and that is returned as 0 too.
 				rtmInt = vCmd.ExecuteNonQuery();
 				tran.Commit();
-				return rtmInt;
+				return Math.Max(rtmInt, 0);
 			} 
 			catch ( Exception err ) 
 			{
@@ -616,7 +617,10 @@ namespace Elbelor.Libs
 			}
 			finally 
 			{
-				OleCon.Close();
+				if ( OleCon != null ) 
+				{
+					OleCon.Close();
+				}
 			}
 		}// vfCreateCatalog...
 
@@ -658,10 +662,10 @@ namespace Elbelor.Libs
 			try 
 			{
 				// ExecuteScalar returns null when the query yields no row, so an empty result
-				// gives -1, the same value as an error, rather than 0.
+				// gives 0 records and no file is written.
 				if ( OleCmd.ExecuteScalar() == null ) 
 				{
-					return -1;
+					return 0;
 				}
 			
 				if ( Create_Reader() == false ) 
@@ -700,15 +704,14 @@ namespace Elbelor.Libs
 								break;
 							case "System.DateTime":
 							case "datetime":
-								// Only the date part is kept, in the current culture's short date
-								// format, so the time of day is lost. A DBNull date cannot be
-								// parsed, which ends the export with -1.
-								strWkBuff += "'" + DateTime.Parse(OleRs[i].ToString()).ToShortDateString() + "',";
+								// The date and time are written in the current culture's general
+								// format. A DBNull date is written as NULL.
+								strWkBuff += ( OleRs[i] is DBNull ) ? "NULL," : "'" + DateTime.Parse(OleRs[i].ToString()).ToString() + "',";
 								break;
 							default:
 								// Other types are written through ToString in the current culture,
-								// and a DBNull becomes an empty slot between two commas.
-								strWkBuff += OleRs[i].ToString() + ",";
+								// and a DBNull is written as NULL.
+								strWkBuff += ( ( OleRs[i] is DBNull ) ? "NULL" : OleRs[i].ToString() ) + ",";
 								break;
 						}
 					}// ... for データ書き込み
@@ -821,7 +824,7 @@ namespace Elbelor.Libs
 							}
 							else 
 							{
-								strw += @"""" + dr[dc].ToString() + @""",";
+								strw += @"""" + dr[dc].ToString().Replace(@"""", @"""""") + @""",";
 							}
 						}
 
@@ -885,7 +888,7 @@ namespace Elbelor.Libs
 							}
 							else 
 							{
-								strw += @"""" + t[j].Row[dc].ToString() + @""",";
+								strw += @"""" + t[j].Row[dc].ToString().Replace(@"""", @"""""") + @""",";
 							}
 						}
 

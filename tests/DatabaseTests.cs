@@ -153,8 +153,8 @@ public class DatabaseTests
 		Assert.Equal(new string[] { "2 件エクスポートしました。" },
 			Ui.Answer(() => Ui.Get<MenuItem>(f, "conmenu_insert").PerformClick(), Ui.FileName(f, "saveFileDialog1", file), Ui.Press(DialogResult.OK)));
 		Assert.Equal(new string[] {
-			"INSERT INTO emp(id,name,born) VALUES(1,'O''Neil','" + new DateTime(2001, 2, 3).ToShortDateString() + "');",
-			"INSERT INTO emp(id,name,born) VALUES(2,'Sato','" + new DateTime(1999, 12, 31).ToShortDateString() + "');" }, File.ReadAllLines(file));
+			"INSERT INTO emp(id,name,born) VALUES(1,'O''Neil','" + new DateTime(2001, 2, 3).ToString() + "');",
+			"INSERT INTO emp(id,name,born) VALUES(2,'Sato','" + new DateTime(1999, 12, 31).ToString() + "');" }, File.ReadAllLines(file));
 		f.Close();
 	}
 }

@@ -68,6 +68,12 @@ public class FormTests
 		txt.Text = "SELECT 2";
 		txt.Modified = true;
 		string file = Path.Combine(Ui.NewDir(), "new.sql");
+		// 保存を取り消すか書けなければスクリプトは残る
+		Ui.Answer(() => Ui.Click(f, "toolBar_new"), Ui.Press(DialogResult.Yes), Ui.Press(DialogResult.Cancel));
+		Assert.Equal("SELECT 2", txt.Text);
+		Ui.Answer(() => Ui.Click(f, "toolBar_new"), Ui.Press(DialogResult.Yes), Ui.FileName(f, "saveFileDialog1", Path.Combine(file, "x.sql")), Ui.Press(DialogResult.OK));
+		Assert.Equal("SELECT 2", txt.Text);
+
 		Ui.Answer(() => Ui.Click(f, "toolBar_new"), Ui.Press(DialogResult.Yes), Ui.FileName(f, "saveFileDialog1", file));
 		Assert.Equal("SELECT 2", File.ReadAllText(file));
 		Assert.Equal("", txt.Text);
@@ -83,6 +89,10 @@ public class FormTests
 		txt.Text = "SELECT name FROM emp";
 		Ui.Answer(() => Ui.Click(f, "toolBar_save"), Ui.FileName(f, "saveFileDialog1", file));
 		Assert.Equal("SELECT name FROM emp", File.ReadAllText(file));
+
+		// 書けなければメッセージを出す
+		Assert.Contains("none", Assert.Single(Ui.Answer(() => Ui.Click(f, "toolBar_save"),
+			Ui.FileName(f, "saveFileDialog1", Path.Combine(file + ".none", "x.sql")), Ui.Press(DialogResult.OK))));
 
 		txt.Text = string.Empty;
 		Ui.Answer(() => Ui.Click(f, "toolBar_road"), Ui.FileName(f, "openFileDialog1", file));

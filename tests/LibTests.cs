@@ -6,7 +6,7 @@ using Xunit;
 using Elbelor.Libs;
 
 /// <summary>
-/// libolemdb エラーログ、最適化、CSV(DataView)、ExecuteSQL、InsertScript の抽出条件
+/// libolemdb エラーログ、最適化、CSV(DataView)、ExecuteSQL、InsertScript の抽出条件と NULL
 /// </summary>
 public class LibTests
 {
@@ -25,15 +25,17 @@ public class LibTests
 		libolemdb L = new libolemdb();
 		Assert.False(L.Create_Cmd());
 		Assert.False(L.Create_Cmd_Insert());
+		Assert.False(L.Create_Catalog());
 		Dataset1 ds = new Dataset1();
 		ds.ReadXml(Ui.ErrLogPath);
-		Assert.Equal(2, ds.tblerror.Rows.Count);
+		Assert.Equal(3, ds.tblerror.Rows.Count);
 		DataRow dr = ds.tblerror.Rows[0];
 		Assert.Equal("Create_Cmd", dr["basyo"]);
 		Assert.Equal("OleDbConnection OleCon が Null です。", dr["msg"]);
 		Assert.Equal("System.Exception", dr["extype"]);
 		Assert.InRange((DateTime)dr["hiduke"], DateTime.Now.AddMinutes(-1), DateTime.Now);
 		Assert.Equal("Create_Cmd_Insert", ds.tblerror.Rows[1]["basyo"]);
+		Assert.Equal("CreateCatalog", ds.tblerror.Rows[2]["basyo"]);
 	}
 
 	[Fact]
@@ -86,13 +88,19 @@ public class LibTests
 	}
 
 	[Fact]
-	public void InsertScript_TakesAFilterAndGivesMinusOneForNoRows()
+	public void InsertScript_TakesAFilterAndWritesTimesAndNulls()
 	{
 		string db = Ui.MakeDb();
 		string file = Path.Combine(Ui.NewDir(), "one.sql");
 		libolemdb L = Connected(db);
 		Assert.Equal(1, L.InsertScript("emp", file, "id = 2"));
 		Assert.StartsWith("INSERT INTO emp(id,name,born) VALUES(2,'Sato',", Assert.Single(File.ReadAllLines(file)));
-		Assert.Equal(-1, L.InsertScript("emp", file, "id = 7"));
+		Assert.Equal(0, L.InsertScript("emp", file, "id = 7"));
+
+		Ui.Sql(db, "CREATE TABLE t(d DATETIME, n REAL); INSERT INTO t VALUES('2001-02-03 10:20:30', NULL); INSERT INTO t VALUES(NULL, 1.5);");
+		Assert.Equal(2, L.InsertScript("t", file, string.Empty));
+		Assert.Equal(new string[] {
+			"INSERT INTO t(d,n) VALUES('" + new DateTime(2001, 2, 3, 10, 20, 30).ToString() + "',NULL);",
+			"INSERT INTO t(d,n) VALUES(NULL," + 1.5.ToString() + ");" }, File.ReadAllLines(file));
 	}
 }
