@@ -999,11 +999,11 @@ namespace Elbelor.Libs
 						Cursor.Current = Cursors.WaitCursor;
 						// The count returned is the number of rows exported; zero or less shows no
 						// message.
-						int numFiles = L.InsertScript(selectedNode.Text, saveFileDialog1.FileName, string.Empty);
+						int intCnt = L.InsertScript(selectedNode.Text, saveFileDialog1.FileName, string.Empty);
 						Cursor.Current = Cursors.Default;
-						if (numFiles > 0)
+						if (intCnt > 0)
 						{
-							MessageBox.Show(numFiles.ToString() + " 件エクスポートしました。", "確認"
+							MessageBox.Show(intCnt.ToString() + " 件エクスポートしました。", "確認"
 								, MessageBoxButtons.OK, MessageBoxIcon.Information);
 						}
 					}
