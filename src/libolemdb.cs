@@ -569,14 +569,14 @@ namespace Elbelor.Libs
 				dt_db.Columns.Add(new DataColumn("DATASOURCE"));
 				dt_db.Columns.Add(new DataColumn("PROVIDER"));
 				dt_db.Columns.Add(new DataColumn("SERVER_VERSION"));
-				dt_db.Columns.Add(new DataColumn("OleConNECTION_TXT"));
+				dt_db.Columns.Add(new DataColumn("CONNECTION_TXT"));
 				dr = dt_db.NewRow();
 
 				dr["DATABASE_NAME"]		= OleCon.Database.ToString();		// データベース名
 				dr["DATASOURCE"]		= OleCon.DataSource.ToString();		// データ元
 				dr["PROVIDER"]			= OleCon.Provider.ToString();	// データベースプロバイダ
 				dr["SERVER_VERSION"]	= OleCon.ServerVersion.ToString();	// サーバーバージョン
-				dr["OleConNECTION_TXT"]	= OleCon.ConnectionString.ToString();	// 接続文字列
+				dr["CONNECTION_TXT"]	= OleCon.ConnectionString.ToString();	// 接続文字列
 				dt_db.Rows.Add(dr);
 
 
