@@ -523,33 +523,9 @@ namespace Elbelor.Libs
 										, "確認"
 										, MessageBoxButtons.YesNoCancel
 										, MessageBoxIcon.Exclamation);
-					if (result == DialogResult.Yes)
+					if (result == DialogResult.Yes && ! SavingFile())
 					{
-						this.saveFileDialog1.Filter = STR_FILTER_SQL;
-						if (saveFileDialog1.ShowDialog() == DialogResult.OK)
-						{
-							try
-							{
-								Cursor.Current = Cursors.WaitCursor;
-								// ファイルに書き出す
-								StreamWriter sWriter = new StreamWriter(saveFileDialog1.FileName, false, Encoding.Default);
-								sWriter.Write(this.txtConsole.Text);
-								sWriter.Close();
-								// カーソルを戻す
-								Cursor.Current = Cursors.Default;
-							}
-							catch(Exception ex)
-							{
-								MessageBox.Show(ex.Message, "Error"
-									, MessageBoxButtons.OK, MessageBoxIcon.Error);
-								L.WriteErrLog(this.Name, ex.Message, ex.GetType());
-								result = DialogResult.Cancel;
-							}
-						}
-						else
-						{
-							result = DialogResult.Cancel;
-						}
+						result = DialogResult.Cancel;
 					}
 					// Yes after a save, and No, clear the script and the grid; Cancel, or a save
 					// that was cancelled or failed, keeps them.
@@ -1013,8 +989,8 @@ namespace Elbelor.Libs
 		#endregion
 
 		#region ファイル保存メソッド
-		// ファイル保存
-		private void SavingFile()
+		// ファイル保存 true:保存した false:取り消したか書けなかった
+		private bool SavingFile()
 		{
 			try
 			{
@@ -1025,6 +1001,7 @@ namespace Elbelor.Libs
 					StreamWriter sWriter = new StreamWriter(saveFileDialog1.FileName, false, Encoding.Default);
 					sWriter.Write(this.txtConsole.Text);
 					sWriter.Close();
+					return true;
 				}
 			}
 			catch(Exception ex)
@@ -1033,6 +1010,7 @@ namespace Elbelor.Libs
 					, MessageBoxButtons.OK, MessageBoxIcon.Error);
 				L.WriteErrLog(this.Name, ex.Message, ex.GetType());
 			}
+			return false;
 		}
 		#endregion
 	}
