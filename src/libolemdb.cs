@@ -706,7 +706,7 @@ namespace Elbelor.Libs
 							case "datetime":
 								// The date and time are written in the current culture's general
 								// format. A DBNull date is written as NULL.
-								strWkBuff += ( OleRs[i] is DBNull ) ? "NULL," : "'" + DateTime.Parse(OleRs[i].ToString()).ToString() + "',";
+								strWkBuff += ( OleRs[i] is DBNull ) ? "NULL," : "'" + OleRs[i].ToString() + "',";
 								break;
 							default:
 								// Other types are written through ToString in the current culture,
